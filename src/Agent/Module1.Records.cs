@@ -1,0 +1,46 @@
+// The destructors and the swap of the driver's records that Module1 calls.
+internal partial class Module1
+{
+    internal static unsafe void gyy(Protocol.ChequeSale* a, Protocol.ChequeSale* b)
+    {
+        Protocol.ChequeSale _Tmp = *a;
+        *a = *b;
+        *b = _Tmp;
+    }
+
+    internal static unsafe void gnk(Protocol.SupportedCommand* a)
+    {
+        ReleaseString((std.hh*)((byte*)a + 4));
+        ReleaseString((std.hh*)((byte*)a + 28));
+        DestroyElements(*(int*)((byte*)a + 52), *(int*)((byte*)a + 56), 100u);
+        delete((void*)*(int*)((byte*)a + 52), (uint)(*(int*)((byte*)a + 60) - *(int*)((byte*)a + 52)));
+        *(int*)((byte*)a + 52) = 0;
+        *(int*)((byte*)a + 56) = 0;
+        *(int*)((byte*)a + 60) = 0;
+    }
+
+    internal static unsafe void* gwo(Protocol.FiscalRegisterPaymentTypeInfo* a, uint A_0)
+    {
+        ReleaseString((std.hh*)((byte*)a + 4));
+        if ((A_0 & 1u) != 0u)
+        {
+            delete(a, 28u);
+        }
+
+        return a;
+    }
+
+    internal static unsafe void* gte(std.ir* a, uint A_0)
+    {
+        if ((A_0 & 1u) != 0u)
+        {
+            delete(a, (uint)sizeof(std.ir));
+        }
+
+        return a;
+    }
+
+    internal static unsafe void gyr(Wrappers.fy.fz* a)
+    {
+    }
+}
