@@ -8,7 +8,7 @@ internal partial class Module1
     }
 
     // std::string::compare: bytes as unsigned, then the shorter first.
-    internal static unsafe int fgl(std.hh* a, std.hh* b)
+    internal static unsafe int CompareStrings(std.hh* a, std.hh* b)
     {
         int _Lsize = *(int*)((byte*)a + 16);
         int _Rsize = *(int*)((byte*)b + 16);
@@ -26,7 +26,7 @@ internal partial class Module1
     }
 
     // std::string::operator=: inline up to 15 bytes, else in a heap buffer.
-    internal static unsafe std.hh* ibg(std.hh* a, std.hh* b)
+    internal static unsafe std.hh* AssignString(std.hh* a, std.hh* b)
     {
         uint n;
         byte* _Ptr;
@@ -49,11 +49,6 @@ internal partial class Module1
         }
 
         return a;
-    }
-
-    internal static unsafe std.hh* fav(std.hh* a, std.hh* b)
-    {
-        return ibg(a, b);
     }
 
     // std::string's destructor: frees the heap buffer and leaves an empty string.
