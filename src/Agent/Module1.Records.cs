@@ -1,14 +1,14 @@
 // The destructors and the swap of the driver's records that Module1 calls.
 internal partial class Module1
 {
-    internal static unsafe void gyy(Protocol.ChequeSale* a, Protocol.ChequeSale* b)
+    internal static unsafe void SwapChequeSales(Protocol.ChequeSale* a, Protocol.ChequeSale* b)
     {
         Protocol.ChequeSale _Tmp = *a;
         *a = *b;
         *b = _Tmp;
     }
 
-    internal static unsafe void gnk(Protocol.SupportedCommand* a)
+    internal static unsafe void Destroy(Protocol.SupportedCommand* a)
     {
         ReleaseString((std.hh*)((byte*)a + 4));
         ReleaseString((std.hh*)((byte*)a + 28));
@@ -19,7 +19,7 @@ internal partial class Module1
         *(int*)((byte*)a + 60) = 0;
     }
 
-    internal static unsafe void* gwo(Protocol.FiscalRegisterPaymentTypeInfo* a, uint A_0)
+    internal static unsafe void* DestroyAndDelete(Protocol.FiscalRegisterPaymentTypeInfo* a, uint A_0)
     {
         ReleaseString((std.hh*)((byte*)a + 4));
         if ((A_0 & 1u) != 0u)
@@ -30,7 +30,7 @@ internal partial class Module1
         return a;
     }
 
-    internal static unsafe void* gte(std.ir* a, uint A_0)
+    internal static unsafe void* DestroyAndDelete(std.ir* a, uint A_0)
     {
         if ((A_0 & 1u) != 0u)
         {
@@ -40,7 +40,7 @@ internal partial class Module1
         return a;
     }
 
-    internal static unsafe void gyr(Wrappers.fy.fz* a)
+    internal static unsafe void Destroy(Wrappers.fy.fz* a)
     {
     }
 }

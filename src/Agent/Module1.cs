@@ -64,7 +64,7 @@ internal partial class Module1
 
                         if (_Plast != _Gfirst)
                         {
-                            gyy(_Plast, _Gfirst);
+                            SwapChequeSales(_Plast, _Gfirst);
                             _Plast += 1;
                         }
                         else
@@ -92,7 +92,7 @@ internal partial class Module1
                         _Pfirst -= 1;
                         if (_Pfirst != _Prev)
                         {
-                            gyy(_Pfirst, _Prev);
+                            SwapChequeSales(_Pfirst, _Prev);
                         }
                     }
                     _Glast -= 1;
@@ -110,10 +110,10 @@ internal partial class Module1
 
                 if (_Plast != _Gfirst)
                 {
-                    gyy(_Pfirst, _Plast);
+                    SwapChequeSales(_Pfirst, _Plast);
                 }
                 _Plast += 1;
-                gyy(_Pfirst, _Gfirst);
+                SwapChequeSales(_Pfirst, _Gfirst);
                 _Pfirst += 1;
                 _Gfirst += 1;
             }
@@ -123,15 +123,15 @@ internal partial class Module1
                 _Pfirst -= 1;
                 if (_Glast != _Pfirst)
                 {
-                    gyy(_Glast, _Pfirst);
+                    SwapChequeSales(_Glast, _Pfirst);
                 }
                 _Plast -= 1;
-                gyy(_Pfirst, _Plast);
+                SwapChequeSales(_Pfirst, _Plast);
             }
             else
             {
                 _Glast -= 1;
-                gyy(_Gfirst, _Glast);
+                SwapChequeSales(_Gfirst, _Glast);
                 _Gfirst += 1;
             }
         }
@@ -199,7 +199,7 @@ internal partial class Module1
 
                         if (_Plast != _Gfirst)
                         {
-                            gyy(_Plast, _Gfirst);
+                            SwapChequeSales(_Plast, _Gfirst);
                             _Plast += 1;
                         }
                         else
@@ -227,7 +227,7 @@ internal partial class Module1
                         _Pfirst -= 1;
                         if (_Pfirst != _Prev)
                         {
-                            gyy(_Pfirst, _Prev);
+                            SwapChequeSales(_Pfirst, _Prev);
                         }
                     }
                     _Glast -= 1;
@@ -245,10 +245,10 @@ internal partial class Module1
 
                 if (_Plast != _Gfirst)
                 {
-                    gyy(_Pfirst, _Plast);
+                    SwapChequeSales(_Pfirst, _Plast);
                 }
                 _Plast += 1;
-                gyy(_Pfirst, _Gfirst);
+                SwapChequeSales(_Pfirst, _Gfirst);
                 _Pfirst += 1;
                 _Gfirst += 1;
             }
@@ -258,15 +258,15 @@ internal partial class Module1
                 _Pfirst -= 1;
                 if (_Glast != _Pfirst)
                 {
-                    gyy(_Glast, _Pfirst);
+                    SwapChequeSales(_Glast, _Pfirst);
                 }
                 _Plast -= 1;
-                gyy(_Pfirst, _Plast);
+                SwapChequeSales(_Pfirst, _Plast);
             }
             else
             {
                 _Glast -= 1;
-                gyy(_Gfirst, _Glast);
+                SwapChequeSales(_Gfirst, _Glast);
                 _Gfirst += 1;
             }
         }
@@ -335,7 +335,7 @@ internal partial class Module1
         {
             do
             {
-                gwo(_First, 0u);
+                DestroyAndDelete(_First, 0u);
                 _First += 1;
             }
             while (_First != _Last);
@@ -352,7 +352,7 @@ internal partial class Module1
         {
             do
             {
-                gnk(_First);
+                Destroy(_First);
                 _First += 1;
             }
             while (_First != _Last);
@@ -514,7 +514,7 @@ internal partial class Module1
 
     internal static unsafe void* DestroyAndDelete(Wrappers.fy.fz* a, uint A_0)
     {
-        gyr(a);
+        Destroy(a);
         if ((A_0 & 1u) != 0u)
         {
             delete(a, 48u);
@@ -574,7 +574,7 @@ internal partial class Module1
 
     internal static unsafe void ReleaseNewNode(std.iu* a, std.kg* _Newnode)
     {
-        gte((std.ir*)((byte*)_Newnode + 16), 0u);
+        DestroyAndDelete((std.ir*)((byte*)_Newnode + 16), 0u);
         gtc((std.kp*)a, _Newnode);
     }
 
@@ -588,15 +588,15 @@ internal partial class Module1
         _Firstkey = (std.hh*)((byte*)_First + 56);
         if (CompareStrings(_Firstkey, (std.hh*)((byte*)_Mid + 56)) > 0)
         {
-            gyy(_Mid, _First);
+            SwapChequeSales(_Mid, _First);
         }
 
         if (CompareStrings((std.hh*)((byte*)_Mid + 56), (std.hh*)((byte*)_Last + 56)) > 0)
         {
-            gyy(_Last, _Mid);
+            SwapChequeSales(_Last, _Mid);
             if (CompareStrings(_Firstkey, (std.hh*)((byte*)_Mid + 56)) > 0)
             {
-                gyy(_Mid, _First);
+                SwapChequeSales(_Mid, _First);
             }
         }
     }
@@ -634,15 +634,15 @@ internal partial class Module1
         _Firstkey = (std.hh*)((byte*)_First + 56);
         if (CompareStrings(_Firstkey, (std.hh*)((byte*)_Mid + 56)) > 0)
         {
-            gyy(_Mid, _First);
+            SwapChequeSales(_Mid, _First);
         }
 
         if (CompareStrings((std.hh*)((byte*)_Mid + 56), (std.hh*)((byte*)_Last + 56)) > 0)
         {
-            gyy(_Last, _Mid);
+            SwapChequeSales(_Last, _Mid);
             if (CompareStrings(_Firstkey, (std.hh*)((byte*)_Mid + 56)) > 0)
             {
-                gyy(_Mid, _First);
+                SwapChequeSales(_Mid, _First);
             }
         }
     }
