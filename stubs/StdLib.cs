@@ -65,12 +65,12 @@ internal partial class Module1
         }
     }
 
-    internal static unsafe void gzl(std.ut* a, int _First, int _Last, std.forward_iterator_tag _Cat)
+    internal static unsafe void AssignRange(std.ut* a, int _First, int _Last, std.forward_iterator_tag _Cat)
     {
         AssignElements((int*)a, _First, _Last, 100u);
     }
 
-    internal static unsafe std.hw* gpb(std.hw* a, std.hw* _Right)
+    internal static unsafe std.hw* AssignVector(std.hw* a, std.hw* _Right)
     {
         if (a != _Right)
         {

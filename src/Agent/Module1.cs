@@ -301,7 +301,7 @@ internal partial class Module1
         AssignContractor((Protocol.Contractor*)((byte*)a + 300), (Protocol.Contractor*)((byte*)A_0 + 300));
         AssignString((std.hh*)((byte*)a + 376), (std.hh*)((byte*)A_0 + 376));
         AssignFfd12ChequeSaleData((Protocol.Ffd12ChequeSaleData*)((byte*)a + 400), (Protocol.Ffd12ChequeSaleData*)((byte*)A_0 + 400));
-        gpb((std.hw*)((byte*)a + 452), (std.hw*)((byte*)A_0 + 452));
+        AssignVector((std.hw*)((byte*)a + 452), (std.hw*)((byte*)A_0 + 452));
         AssignString((std.hh*)((byte*)a + 464), (std.hh*)((byte*)A_0 + 464));
         return a;
     }
@@ -561,7 +561,7 @@ internal partial class Module1
         if (a != _Right)
         {
             std.forward_iterator_tag _Cat = default(std.forward_iterator_tag);
-            gzl(a, *(int*)_Right, *(int*)((byte*)_Right + 4), _Cat);
+            AssignRange(a, *(int*)_Right, *(int*)((byte*)_Right + 4), _Cat);
         }
 
         return a;
