@@ -65,7 +65,7 @@ internal partial class Module1
     }
 
     // The large-block path (4096 bytes and up).
-    internal static unsafe void* fhn(uint n)
+    internal static unsafe void* AllocateLargeBlock(uint n)
     {
         return @new(n);
     }

@@ -137,33 +137,33 @@ internal partial class Module1
         }
     }
 
-    internal static unsafe void gsz(std.abb* a, std.aao* _Ptr)
+    internal static unsafe void DeallocateNode(std.abb* a, std.aao* _Ptr)
     {
         delete(_Ptr, (uint)sizeof(std.aao));
     }
 
-    internal static unsafe void gta(std.abc* a, std.aar* _Ptr)
+    internal static unsafe void DeallocateNode(std.abc* a, std.aar* _Ptr)
     {
         delete(_Ptr, (uint)sizeof(std.aar));
     }
 
-    internal static unsafe void gtb(std.abe* a, std.aau* _Ptr)
+    internal static unsafe void DeallocateNode(std.abe* a, std.aau* _Ptr)
     {
         delete(_Ptr, (uint)sizeof(std.aau));
     }
 
-    internal static unsafe void gtc(std.kp* a, std.kg* _Ptr)
+    internal static unsafe void DeallocateNode(std.kp* a, std.kg* _Ptr)
     {
         delete(_Ptr, (uint)sizeof(std.kg));
     }
 
-    internal static unsafe void hcu(std.ada* a, std.acs* _Ptr)
+    internal static unsafe void DeallocateNode(std.ada* a, std.acs* _Ptr)
     {
         delete(_Ptr, 44u);
     }
 
     // The head node of an empty double-keyed tree.
-    internal static unsafe std.acv* hcf(std.acx* a)
+    internal static unsafe std.acv* AllocateHeadNode(std.acx* a)
     {
         std.acv* _Pnode;
         _Pnode = AllocateNodes((std.acy*)a, 1u);

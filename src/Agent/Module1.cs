@@ -361,17 +361,17 @@ internal partial class Module1
 
     internal static unsafe void FreeNode(std.aaq* a, std.aao* _Pnode)
     {
-        gsz((std.abb*)a, _Pnode);
+        DeallocateNode((std.abb*)a, _Pnode);
     }
 
     internal static unsafe void ReleaseNewNode(std.zz* a, std.aao* _Newnode)
     {
-        gsz((std.abb*)a, _Newnode);
+        DeallocateNode((std.abb*)a, _Newnode);
     }
 
     internal static unsafe void FreeNode(std.aat* a, std.aar* _Pnode)
     {
-        gta((std.abc*)a, _Pnode);
+        DeallocateNode((std.abc*)a, _Pnode);
     }
 
     internal static unsafe void ReleaseNewNode(std.aaa* a, std.aar* _Newnode)
@@ -385,7 +385,7 @@ internal partial class Module1
             fok(n);
             *(int*)pval = 0;
         }
-        gta((std.abc*)a, _Newnode);
+        DeallocateNode((std.abc*)a, _Newnode);
     }
 
     internal static unsafe void Destroy(std.abr* a)
@@ -553,7 +553,7 @@ internal partial class Module1
 
     internal static unsafe void FreeNode(std.aaw* a, std.aau* _Pnode)
     {
-        gtb((std.abe*)a, _Pnode);
+        DeallocateNode((std.abe*)a, _Pnode);
     }
 
     internal static unsafe std.ut* AssignVector(std.ut* a, std.ut* _Right)
@@ -569,13 +569,13 @@ internal partial class Module1
 
     internal static unsafe void FreeNode(std.ki* a, std.kg* _Pnode)
     {
-        gtc((std.kp*)a, _Pnode);
+        DeallocateNode((std.kp*)a, _Pnode);
     }
 
     internal static unsafe void ReleaseNewNode(std.iu* a, std.kg* _Newnode)
     {
         DestroyAndDelete((std.ir*)((byte*)_Newnode + 16), 0u);
-        gtc((std.kp*)a, _Newnode);
+        DeallocateNode((std.kp*)a, _Newnode);
     }
 
     internal static unsafe void Destroy(std.ml* a)
@@ -737,7 +737,7 @@ internal partial class Module1
     {
         *(int*)a = 0;
         *(int*)((byte*)a + 4) = 0;
-        *(int*)a = (int)hcf((std.acx*)a);
+        *(int*)a = (int)AllocateHeadNode((std.acx*)a);
         return a;
     }
 
@@ -753,7 +753,7 @@ internal partial class Module1
 
     internal static unsafe void FreeHead(std.acu* a)
     {
-        hcu((std.ada*)a, (std.acs*)*(int*)a);
+        DeallocateNode((std.ada*)a, (std.acs*)*(int*)a);
     }
 
     internal static unsafe void FreeHead(std.acx* a)
@@ -798,11 +798,11 @@ internal partial class Module1
         if (97612893u < _Count)
         {
             n = uint.MaxValue;
-            result = fhn(n);
+            result = AllocateLargeBlock(n);
         }
         else if (n >= 4096u)
         {
-            result = fhn(n);
+            result = AllocateLargeBlock(n);
         }
         else if (n != 0u)
         {
@@ -824,11 +824,11 @@ internal partial class Module1
         if (134217727u < _Count)
         {
             n = uint.MaxValue;
-            result = fhn(n);
+            result = AllocateLargeBlock(n);
         }
         else if (n >= 4096u)
         {
-            result = fhn(n);
+            result = AllocateLargeBlock(n);
         }
         else if (n != 0u)
         {
