@@ -176,7 +176,7 @@ internal partial class Module1
     }
 
     // _bstr_t::Data_t::Release: drop one reference, and at zero free its strings and itself.
-    internal static unsafe void fok(uint n)
+    internal static unsafe void ReleaseBstrData(uint n)
     {
         byte* _Data = (byte*)n;
         *(int*)(_Data + 8) -= 1;
@@ -186,10 +186,5 @@ internal partial class Module1
             delete((void*)*(int*)(_Data + 4), 0u);
             delete(_Data, 12u);
         }
-    }
-
-    internal static unsafe void exn(uint _Ptr)
-    {
-        fok(_Ptr);
     }
 }

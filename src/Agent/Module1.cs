@@ -382,7 +382,7 @@ internal partial class Module1
         n = (uint)(*(int*)pval);
         if (n != 0u)
         {
-            fok(n);
+            ReleaseBstrData(n);
             *(int*)pval = 0;
         }
         DeallocateNode((std.abc*)a, _Newnode);
@@ -747,7 +747,7 @@ internal partial class Module1
         _Ptr = (uint)(*(int*)((byte*)a + 4));
         if (_Ptr != 0u)
         {
-            exn(_Ptr);
+            ReleaseBstrData(_Ptr);
         }
     }
 
