@@ -19,7 +19,7 @@ internal static unsafe class Program
 
     private static string Key(Protocol.ChequeSale* sale)
     {
-        return new string((sbyte*)Module1.StringData((std.hh*)((byte*)sale + 56)), 0, *(int*)((byte*)sale + 56 + 16));
+        return new string((sbyte*)Module1.StringData((std.basic_string*)((byte*)sale + 56)), 0, *(int*)((byte*)sale + 56 + 16));
     }
 
     private static void Main()
@@ -63,7 +63,7 @@ internal static unsafe class Program
         Module1.AssignChequeSale(top, sales + count - 1);
         Console.WriteLine("Copied sale: {0} at {1}", Key(top), *(double*)((byte*)top + 80));
 
-        acm* handle = (acm*)Module1.@new((uint)sizeof(acm));
+        gcroot* handle = (gcroot*)Module1.@new((uint)sizeof(gcroot));
         PosnetThermalImpl driver = new PosnetThermalImpl();
         Module1.InitHandle(handle);
         Module1.SetTarget(handle, driver);

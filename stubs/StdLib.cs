@@ -2,13 +2,13 @@
 // std::vector assign, tree and list node release, and the head node of an empty tree.
 internal partial class Module1
 {
-    internal static unsafe byte* StringData(std.hh* a)
+    internal static unsafe byte* StringData(std.basic_string* a)
     {
         return *(uint*)((byte*)a + 20) < 16u ? (byte*)a : (byte*)*(int*)a;
     }
 
     // std::string::compare: bytes as unsigned, then the shorter first.
-    internal static unsafe int CompareStrings(std.hh* a, std.hh* b)
+    internal static unsafe int CompareStrings(std.basic_string* a, std.basic_string* b)
     {
         int _Lsize = *(int*)((byte*)a + 16);
         int _Rsize = *(int*)((byte*)b + 16);
@@ -26,7 +26,7 @@ internal partial class Module1
     }
 
     // std::string::operator=: inline up to 15 bytes, else in a heap buffer.
-    internal static unsafe std.hh* AssignString(std.hh* a, std.hh* b)
+    internal static unsafe std.basic_string* AssignString(std.basic_string* a, std.basic_string* b)
     {
         uint n;
         byte* _Ptr;
@@ -52,7 +52,7 @@ internal partial class Module1
     }
 
     // std::string's destructor: frees the heap buffer and leaves an empty string.
-    internal static unsafe void ReleaseString(std.hh* a)
+    internal static unsafe void ReleaseString(std.basic_string* a)
     {
         uint _Cap = *(uint*)((byte*)a + 20);
         if (_Cap >= 16u)
@@ -124,15 +124,15 @@ internal partial class Module1
         {
             if (size == 100u)
             {
-                ReleaseString((std.hh*)(p + 4));
-                ReleaseString((std.hh*)(p + 28));
-                ReleaseString((std.hh*)(p + 52));
-                ReleaseString((std.hh*)(p + 76));
+                ReleaseString((std.basic_string*)(p + 4));
+                ReleaseString((std.basic_string*)(p + 28));
+                ReleaseString((std.basic_string*)(p + 52));
+                ReleaseString((std.basic_string*)(p + 76));
             }
             else
             {
-                ReleaseString((std.hh*)(p + 8));
-                ReleaseString((std.hh*)(p + 40));
+                ReleaseString((std.basic_string*)(p + 8));
+                ReleaseString((std.basic_string*)(p + 40));
             }
         }
     }

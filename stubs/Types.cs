@@ -1,12 +1,12 @@
 using System.Runtime.InteropServices;
 
 // Stand-in for the MSVC STL types Module1 names (std::string, std::vector, tree, list, allocator and
-// iterator types), msclr's gcroot (acm) and comutil's _bstr_t: opaque structs of their native sizes,
+// iterator types), vcclr.h's gcroot and comutil's _bstr_t: opaque structs of their native sizes,
 // read at byte offsets. Sizes that no file gives are the plainest: 1 for an empty type.
 namespace std
 {
     // std::string: a 16-byte buffer (or a pointer to a heap buffer) at 0, size at 16, capacity at 20.
-    [StructLayout(LayoutKind.Sequential, Size = 24)] internal struct hh { }
+    [StructLayout(LayoutKind.Sequential, Size = 24)] internal struct basic_string { }
 
     // std::vector: first, last and end pointers.
     [StructLayout(LayoutKind.Sequential, Size = 12)] internal struct hw { }
@@ -65,9 +65,9 @@ namespace std
     }
 }
 
-// msclr's gcroot: one GCHandle value.
+// vcclr.h's gcroot: one GCHandle value.
 [StructLayout(LayoutKind.Sequential, Size = 4)]
-internal struct acm
+internal struct gcroot
 {
 }
 

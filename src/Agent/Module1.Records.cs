@@ -10,8 +10,8 @@ internal partial class Module1
 
     internal static unsafe void Destroy(Protocol.SupportedCommand* a)
     {
-        ReleaseString((std.hh*)((byte*)a + 4));
-        ReleaseString((std.hh*)((byte*)a + 28));
+        ReleaseString((std.basic_string*)((byte*)a + 4));
+        ReleaseString((std.basic_string*)((byte*)a + 28));
         DestroyElements(*(int*)((byte*)a + 52), *(int*)((byte*)a + 56), 100u);
         delete((void*)*(int*)((byte*)a + 52), (uint)(*(int*)((byte*)a + 60) - *(int*)((byte*)a + 52)));
         *(int*)((byte*)a + 52) = 0;
@@ -21,7 +21,7 @@ internal partial class Module1
 
     internal static unsafe void* DestroyAndDelete(Protocol.FiscalRegisterPaymentTypeInfo* a, uint A_0)
     {
-        ReleaseString((std.hh*)((byte*)a + 4));
+        ReleaseString((std.basic_string*)((byte*)a + 4));
         if ((A_0 & 1u) != 0u)
         {
             delete(a, 28u);

@@ -22,7 +22,7 @@ internal partial class Module1
         if (_First < _Mid)
         {
             _Prev = _Mid - 1;
-            while (CompareStrings((std.hh*)((byte*)(_Prev + 1) + 56), (std.hh*)((byte*)_Prev + 56)) <= 0 && CompareStrings((std.hh*)((byte*)_Prev + 56), (std.hh*)((byte*)(_Prev + 1) + 56)) <= 0)
+            while (CompareStrings((std.basic_string*)((byte*)(_Prev + 1) + 56), (std.basic_string*)((byte*)_Prev + 56)) <= 0 && CompareStrings((std.basic_string*)((byte*)_Prev + 56), (std.basic_string*)((byte*)(_Prev + 1) + 56)) <= 0)
             {
                 _Pfirst -= 1;
                 _Prev -= 1;
@@ -36,7 +36,7 @@ internal partial class Module1
         if (_Plast < _Last)
         {
             _Next = _Plast;
-            while (CompareStrings((std.hh*)((byte*)_Pfirst + 56), (std.hh*)((byte*)_Next + 56)) <= 0 && CompareStrings((std.hh*)((byte*)_Next + 56), (std.hh*)((byte*)_Pfirst + 56)) <= 0)
+            while (CompareStrings((std.basic_string*)((byte*)_Pfirst + 56), (std.basic_string*)((byte*)_Next + 56)) <= 0 && CompareStrings((std.basic_string*)((byte*)_Next + 56), (std.basic_string*)((byte*)_Pfirst + 56)) <= 0)
             {
                 _Plast += 1;
                 _Next += 1;
@@ -55,9 +55,9 @@ internal partial class Module1
             {
                 do
                 {
-                    if (CompareStrings((std.hh*)((byte*)_Gfirst + 56), (std.hh*)((byte*)_Pfirst + 56)) <= 0)
+                    if (CompareStrings((std.basic_string*)((byte*)_Gfirst + 56), (std.basic_string*)((byte*)_Pfirst + 56)) <= 0)
                     {
-                        if (CompareStrings((std.hh*)((byte*)_Pfirst + 56), (std.hh*)((byte*)_Gfirst + 56)) > 0)
+                        if (CompareStrings((std.basic_string*)((byte*)_Pfirst + 56), (std.basic_string*)((byte*)_Gfirst + 56)) > 0)
                         {
                             break;
                         }
@@ -82,9 +82,9 @@ internal partial class Module1
                 _Prev = _Glast - 1;
                 do
                 {
-                    if (CompareStrings((std.hh*)((byte*)_Pfirst + 56), (std.hh*)((byte*)_Prev + 56)) <= 0)
+                    if (CompareStrings((std.basic_string*)((byte*)_Pfirst + 56), (std.basic_string*)((byte*)_Prev + 56)) <= 0)
                     {
-                        if (CompareStrings((std.hh*)((byte*)_Prev + 56), (std.hh*)((byte*)_Pfirst + 56)) > 0)
+                        if (CompareStrings((std.basic_string*)((byte*)_Prev + 56), (std.basic_string*)((byte*)_Pfirst + 56)) > 0)
                         {
                             break;
                         }
@@ -157,7 +157,7 @@ internal partial class Module1
         if (_First < _Mid)
         {
             _Prev = _Mid - 1;
-            while (CompareStrings((std.hh*)((byte*)(_Prev + 1) + 56), (std.hh*)((byte*)_Prev + 56)) <= 0 && CompareStrings((std.hh*)((byte*)_Prev + 56), (std.hh*)((byte*)(_Prev + 1) + 56)) <= 0)
+            while (CompareStrings((std.basic_string*)((byte*)(_Prev + 1) + 56), (std.basic_string*)((byte*)_Prev + 56)) <= 0 && CompareStrings((std.basic_string*)((byte*)_Prev + 56), (std.basic_string*)((byte*)(_Prev + 1) + 56)) <= 0)
             {
                 _Pfirst -= 1;
                 _Prev -= 1;
@@ -171,7 +171,7 @@ internal partial class Module1
         if (_Plast < _Last)
         {
             _Next = _Plast;
-            while (CompareStrings((std.hh*)((byte*)_Pfirst + 56), (std.hh*)((byte*)_Next + 56)) <= 0 && CompareStrings((std.hh*)((byte*)_Next + 56), (std.hh*)((byte*)_Pfirst + 56)) <= 0)
+            while (CompareStrings((std.basic_string*)((byte*)_Pfirst + 56), (std.basic_string*)((byte*)_Next + 56)) <= 0 && CompareStrings((std.basic_string*)((byte*)_Next + 56), (std.basic_string*)((byte*)_Pfirst + 56)) <= 0)
             {
                 _Plast += 1;
                 _Next += 1;
@@ -190,9 +190,9 @@ internal partial class Module1
             {
                 do
                 {
-                    if (CompareStrings((std.hh*)((byte*)_Gfirst + 56), (std.hh*)((byte*)_Pfirst + 56)) <= 0)
+                    if (CompareStrings((std.basic_string*)((byte*)_Gfirst + 56), (std.basic_string*)((byte*)_Pfirst + 56)) <= 0)
                     {
-                        if (CompareStrings((std.hh*)((byte*)_Pfirst + 56), (std.hh*)((byte*)_Gfirst + 56)) > 0)
+                        if (CompareStrings((std.basic_string*)((byte*)_Pfirst + 56), (std.basic_string*)((byte*)_Gfirst + 56)) > 0)
                         {
                             break;
                         }
@@ -217,9 +217,9 @@ internal partial class Module1
                 _Prev = _Glast - 1;
                 do
                 {
-                    if (CompareStrings((std.hh*)((byte*)_Pfirst + 56), (std.hh*)((byte*)_Prev + 56)) <= 0)
+                    if (CompareStrings((std.basic_string*)((byte*)_Pfirst + 56), (std.basic_string*)((byte*)_Prev + 56)) <= 0)
                     {
-                        if (CompareStrings((std.hh*)((byte*)_Prev + 56), (std.hh*)((byte*)_Pfirst + 56)) > 0)
+                        if (CompareStrings((std.basic_string*)((byte*)_Prev + 56), (std.basic_string*)((byte*)_Pfirst + 56)) > 0)
                         {
                             break;
                         }
@@ -278,45 +278,45 @@ internal partial class Module1
 
     internal static unsafe Protocol.ChequeSale* AssignChequeSale(Protocol.ChequeSale* a, Protocol.ChequeSale* A_0)
     {
-        AssignString((std.hh*)((byte*)a + 8), (std.hh*)((byte*)A_0 + 8));
-        AssignString((std.hh*)((byte*)a + 32), (std.hh*)((byte*)A_0 + 32));
-        AssignString((std.hh*)((byte*)a + 56), (std.hh*)((byte*)A_0 + 56));
+        AssignString((std.basic_string*)((byte*)a + 8), (std.basic_string*)((byte*)A_0 + 8));
+        AssignString((std.basic_string*)((byte*)a + 32), (std.basic_string*)((byte*)A_0 + 32));
+        AssignString((std.basic_string*)((byte*)a + 56), (std.basic_string*)((byte*)A_0 + 56));
         *(double*)((byte*)a + 80) = *(double*)((byte*)A_0 + 80);
         *(double*)((byte*)a + 88) = *(double*)((byte*)A_0 + 88);
         *(int*)((byte*)a + 96) = *(int*)((byte*)A_0 + 96);
         *((byte*)a + 100) = *((byte*)A_0 + 100);
-        AssignString((std.hh*)((byte*)a + 104), (std.hh*)((byte*)A_0 + 104));
+        AssignString((std.basic_string*)((byte*)a + 104), (std.basic_string*)((byte*)A_0 + 104));
         *(double*)((byte*)a + 128) = *(double*)((byte*)A_0 + 128);
         *(double*)((byte*)a + 136) = *(double*)((byte*)A_0 + 136);
         *(double*)((byte*)a + 144) = *(double*)((byte*)A_0 + 144);
         *(double*)((byte*)a + 152) = *(double*)((byte*)A_0 + 152);
         *(double*)((byte*)a + 160) = *(double*)((byte*)A_0 + 160);
         *(double*)((byte*)a + 168) = *(double*)((byte*)A_0 + 168);
-        AssignString((std.hh*)((byte*)a + 176), (std.hh*)((byte*)A_0 + 176));
-        AssignString((std.hh*)((byte*)a + 200), (std.hh*)((byte*)A_0 + 200));
+        AssignString((std.basic_string*)((byte*)a + 176), (std.basic_string*)((byte*)A_0 + 176));
+        AssignString((std.basic_string*)((byte*)a + 200), (std.basic_string*)((byte*)A_0 + 200));
         *((byte*)a + 224) = *((byte*)A_0 + 224);
-        AssignString((std.hh*)((byte*)a + 228), (std.hh*)((byte*)A_0 + 228));
-        AssignString((std.hh*)((byte*)a + 252), (std.hh*)((byte*)A_0 + 252));
-        AssignString((std.hh*)((byte*)a + 276), (std.hh*)((byte*)A_0 + 276));
+        AssignString((std.basic_string*)((byte*)a + 228), (std.basic_string*)((byte*)A_0 + 228));
+        AssignString((std.basic_string*)((byte*)a + 252), (std.basic_string*)((byte*)A_0 + 252));
+        AssignString((std.basic_string*)((byte*)a + 276), (std.basic_string*)((byte*)A_0 + 276));
         AssignContractor((Protocol.Contractor*)((byte*)a + 300), (Protocol.Contractor*)((byte*)A_0 + 300));
-        AssignString((std.hh*)((byte*)a + 376), (std.hh*)((byte*)A_0 + 376));
+        AssignString((std.basic_string*)((byte*)a + 376), (std.basic_string*)((byte*)A_0 + 376));
         AssignFfd12ChequeSaleData((Protocol.Ffd12ChequeSaleData*)((byte*)a + 400), (Protocol.Ffd12ChequeSaleData*)((byte*)A_0 + 400));
         AssignVector((std.hw*)((byte*)a + 452), (std.hw*)((byte*)A_0 + 452));
-        AssignString((std.hh*)((byte*)a + 464), (std.hh*)((byte*)A_0 + 464));
+        AssignString((std.basic_string*)((byte*)a + 464), (std.basic_string*)((byte*)A_0 + 464));
         return a;
     }
 
     internal static unsafe Protocol.Contractor* AssignContractor(Protocol.Contractor* a, Protocol.Contractor* A_0)
     {
-        AssignString((std.hh*)((byte*)a + 4), (std.hh*)((byte*)A_0 + 4));
-        AssignString((std.hh*)((byte*)a + 28), (std.hh*)((byte*)A_0 + 28));
-        AssignString((std.hh*)((byte*)a + 52), (std.hh*)((byte*)A_0 + 52));
+        AssignString((std.basic_string*)((byte*)a + 4), (std.basic_string*)((byte*)A_0 + 4));
+        AssignString((std.basic_string*)((byte*)a + 28), (std.basic_string*)((byte*)A_0 + 28));
+        AssignString((std.basic_string*)((byte*)a + 52), (std.basic_string*)((byte*)A_0 + 52));
         return a;
     }
 
     internal static unsafe Protocol.Ffd12ChequeSaleData* AssignFfd12ChequeSaleData(Protocol.Ffd12ChequeSaleData* a, Protocol.Ffd12ChequeSaleData* A_0)
     {
-        AssignString((std.hh*)((byte*)a + 4), (std.hh*)((byte*)A_0 + 4));
+        AssignString((std.basic_string*)((byte*)a + 4), (std.basic_string*)((byte*)A_0 + 4));
         *(int*)((byte*)a + 28) = *(int*)((byte*)A_0 + 28);
         *((byte*)a + 32) = *((byte*)A_0 + 32);
         *(int*)((byte*)a + 36) = *(int*)((byte*)A_0 + 36);
@@ -434,7 +434,7 @@ internal partial class Module1
             {
                 _Idx = _Idx * 2 + 2;
                 _Child = _First + _Idx;
-                if (CompareStrings((std.hh*)((byte*)(_Child - 1) + 56), (std.hh*)((byte*)_Child + 56)) > 0)
+                if (CompareStrings((std.basic_string*)((byte*)(_Child - 1) + 56), (std.basic_string*)((byte*)_Child + 56)) > 0)
                 {
                     _Idx -= 1;
                 }
@@ -492,7 +492,7 @@ internal partial class Module1
             {
                 _Idx = _Idx * 2 + 2;
                 _Child = _First + _Idx;
-                if (CompareStrings((std.hh*)((byte*)(_Child - 1) + 56), (std.hh*)((byte*)_Child + 56)) > 0)
+                if (CompareStrings((std.basic_string*)((byte*)(_Child - 1) + 56), (std.basic_string*)((byte*)_Child + 56)) > 0)
                 {
                     _Idx -= 1;
                 }
@@ -535,17 +535,17 @@ internal partial class Module1
 
     internal static unsafe Protocol.SupportedCommand* AssignSupportedCommand(Protocol.SupportedCommand* a, Protocol.SupportedCommand* A_0)
     {
-        AssignString((std.hh*)((byte*)a + 4), (std.hh*)((byte*)A_0 + 4));
-        AssignString((std.hh*)((byte*)a + 28), (std.hh*)((byte*)A_0 + 28));
+        AssignString((std.basic_string*)((byte*)a + 4), (std.basic_string*)((byte*)A_0 + 4));
+        AssignString((std.basic_string*)((byte*)a + 28), (std.basic_string*)((byte*)A_0 + 28));
         AssignVector((std.ut*)((byte*)a + 52), (std.ut*)((byte*)A_0 + 52));
         return a;
     }
 
     internal static unsafe Protocol.FiscalRegisterTaxItem* AssignFiscalRegisterTaxItem(Protocol.FiscalRegisterTaxItem* a, Protocol.FiscalRegisterTaxItem* A_0)
     {
-        AssignString((std.hh*)((byte*)a + 8), (std.hh*)((byte*)A_0 + 8));
+        AssignString((std.basic_string*)((byte*)a + 8), (std.basic_string*)((byte*)A_0 + 8));
         *(double*)((byte*)a + 32) = *(double*)((byte*)A_0 + 32);
-        AssignString((std.hh*)((byte*)a + 40), (std.hh*)((byte*)A_0 + 40));
+        AssignString((std.basic_string*)((byte*)a + 40), (std.basic_string*)((byte*)A_0 + 40));
         *((byte*)a + 64) = *((byte*)A_0 + 64);
         *((byte*)a + 65) = *((byte*)A_0 + 65);
         return a;
@@ -584,17 +584,17 @@ internal partial class Module1
 
     internal static unsafe void MedianOfThree(Protocol.ChequeSale* _First, Protocol.ChequeSale* _Mid, Protocol.ChequeSale* _Last, o.__l40.zn _Pred)
     {
-        std.hh* _Firstkey;
-        _Firstkey = (std.hh*)((byte*)_First + 56);
-        if (CompareStrings(_Firstkey, (std.hh*)((byte*)_Mid + 56)) > 0)
+        std.basic_string* _Firstkey;
+        _Firstkey = (std.basic_string*)((byte*)_First + 56);
+        if (CompareStrings(_Firstkey, (std.basic_string*)((byte*)_Mid + 56)) > 0)
         {
             SwapChequeSales(_Mid, _First);
         }
 
-        if (CompareStrings((std.hh*)((byte*)_Mid + 56), (std.hh*)((byte*)_Last + 56)) > 0)
+        if (CompareStrings((std.basic_string*)((byte*)_Mid + 56), (std.basic_string*)((byte*)_Last + 56)) > 0)
         {
             SwapChequeSales(_Last, _Mid);
-            if (CompareStrings(_Firstkey, (std.hh*)((byte*)_Mid + 56)) > 0)
+            if (CompareStrings(_Firstkey, (std.basic_string*)((byte*)_Mid + 56)) > 0)
             {
                 SwapChequeSales(_Mid, _First);
             }
@@ -605,15 +605,15 @@ internal partial class Module1
     {
         int _Idx;
         Protocol.ChequeSale* _Parent;
-        std.hh* _Valkey;
+        std.basic_string* _Valkey;
         _Idx = _Hole - 1 >> 1;
         if (_Top < _Hole)
         {
-            _Valkey = (std.hh*)((byte*)_Val + 56);
+            _Valkey = (std.basic_string*)((byte*)_Val + 56);
             do
             {
                 _Parent = _First + _Idx;
-                if (CompareStrings(_Valkey, (std.hh*)((byte*)_Parent + 56)) <= 0)
+                if (CompareStrings(_Valkey, (std.basic_string*)((byte*)_Parent + 56)) <= 0)
                 {
                     break;
                 }
@@ -630,17 +630,17 @@ internal partial class Module1
 
     internal static unsafe void MedianOfThree(Protocol.ChequeSale* _First, Protocol.ChequeSale* _Mid, Protocol.ChequeSale* _Last, l.__l2.zo _Pred)
     {
-        std.hh* _Firstkey;
-        _Firstkey = (std.hh*)((byte*)_First + 56);
-        if (CompareStrings(_Firstkey, (std.hh*)((byte*)_Mid + 56)) > 0)
+        std.basic_string* _Firstkey;
+        _Firstkey = (std.basic_string*)((byte*)_First + 56);
+        if (CompareStrings(_Firstkey, (std.basic_string*)((byte*)_Mid + 56)) > 0)
         {
             SwapChequeSales(_Mid, _First);
         }
 
-        if (CompareStrings((std.hh*)((byte*)_Mid + 56), (std.hh*)((byte*)_Last + 56)) > 0)
+        if (CompareStrings((std.basic_string*)((byte*)_Mid + 56), (std.basic_string*)((byte*)_Last + 56)) > 0)
         {
             SwapChequeSales(_Last, _Mid);
-            if (CompareStrings(_Firstkey, (std.hh*)((byte*)_Mid + 56)) > 0)
+            if (CompareStrings(_Firstkey, (std.basic_string*)((byte*)_Mid + 56)) > 0)
             {
                 SwapChequeSales(_Mid, _First);
             }
@@ -651,15 +651,15 @@ internal partial class Module1
     {
         int _Idx;
         Protocol.ChequeSale* _Parent;
-        std.hh* _Valkey;
+        std.basic_string* _Valkey;
         _Idx = _Hole - 1 >> 1;
         if (_Top < _Hole)
         {
-            _Valkey = (std.hh*)((byte*)_Val + 56);
+            _Valkey = (std.basic_string*)((byte*)_Val + 56);
             do
             {
                 _Parent = _First + _Idx;
-                if (CompareStrings(_Valkey, (std.hh*)((byte*)_Parent + 56)) <= 0)
+                if (CompareStrings(_Valkey, (std.basic_string*)((byte*)_Parent + 56)) <= 0)
                 {
                     break;
                 }
@@ -676,10 +676,10 @@ internal partial class Module1
 
     internal static unsafe Protocol.RequiredParameter* AssignRequiredParameter(Protocol.RequiredParameter* a, Protocol.RequiredParameter* A_0)
     {
-        AssignString((std.hh*)((byte*)a + 4), (std.hh*)((byte*)A_0 + 4));
-        AssignString((std.hh*)((byte*)a + 28), (std.hh*)((byte*)A_0 + 28));
-        AssignString((std.hh*)((byte*)a + 52), (std.hh*)((byte*)A_0 + 52));
-        AssignString((std.hh*)((byte*)a + 76), (std.hh*)((byte*)A_0 + 76));
+        AssignString((std.basic_string*)((byte*)a + 4), (std.basic_string*)((byte*)A_0 + 4));
+        AssignString((std.basic_string*)((byte*)a + 28), (std.basic_string*)((byte*)A_0 + 28));
+        AssignString((std.basic_string*)((byte*)a + 52), (std.basic_string*)((byte*)A_0 + 52));
+        AssignString((std.basic_string*)((byte*)a + 76), (std.basic_string*)((byte*)A_0 + 76));
         return a;
     }
 
@@ -697,7 +697,7 @@ internal partial class Module1
     }
 
     [SecuritySafeCritical()]
-    internal static unsafe Brarovo.CashServer.Devices.CashRegisters.PosnetThermal.PosnetThermalImpl GetTarget(acm* a)
+    internal static unsafe Brarovo.CashServer.Devices.CashRegisters.PosnetThermal.PosnetThermalImpl GetTarget(gcroot* a)
     {
         IntPtr _Intptr = new IntPtr(*(int*)a);
         GCHandle _Gch = (GCHandle)_Intptr;
@@ -706,7 +706,7 @@ internal partial class Module1
 
     [SecurityCritical()]
     [DebuggerStepThrough()]
-    internal static unsafe acm* SetTarget(acm* a, Brarovo.CashServer.Devices.CashRegisters.PosnetThermal.PosnetThermalImpl t)
+    internal static unsafe gcroot* SetTarget(gcroot* a, Brarovo.CashServer.Devices.CashRegisters.PosnetThermal.PosnetThermalImpl t)
     {
         IntPtr _Intptr = new IntPtr(*(int*)a);
         GCHandle _Gch = (GCHandle)_Intptr;
@@ -716,7 +716,7 @@ internal partial class Module1
 
     [DebuggerStepThrough()]
     [SecurityCritical()]
-    internal static unsafe void FreeHandle(acm* a)
+    internal static unsafe void FreeHandle(gcroot* a)
     {
         IntPtr _Intptr = new IntPtr(*(int*)a);
         GCHandle _Gch = (GCHandle)_Intptr;
@@ -726,7 +726,7 @@ internal partial class Module1
 
     [SecuritySafeCritical()]
     [DebuggerStepThrough()]
-    internal static unsafe acm* InitHandle(acm* a)
+    internal static unsafe gcroot* InitHandle(gcroot* a)
     {
         IntPtr _Intptr = (IntPtr)GCHandle.Alloc(null);
         *(int*)a = (int)_Intptr.ToPointer();
@@ -842,7 +842,7 @@ internal partial class Module1
         return (std.acv*)result;
     }
 
-    internal static unsafe std.acs* LowerBound(std.acl* a, std.hh* _Keyval)
+    internal static unsafe std.acs* LowerBound(std.acl* a, std.basic_string* _Keyval)
     {
         std.acs* _Trynode;
         std.acs* _Wherenode;
@@ -852,7 +852,7 @@ internal partial class Module1
         {
             do
             {
-                if (CompareStrings((std.hh*)((byte*)_Trynode + 16), _Keyval) < 0)
+                if (CompareStrings((std.basic_string*)((byte*)_Trynode + 16), _Keyval) < 0)
                 {
                     _Trynode = (std.acs*)*(int*)((byte*)_Trynode + 8);
                 }

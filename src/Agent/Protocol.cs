@@ -38,7 +38,7 @@ namespace Protocol
     {
     }
 
-    // No file gives its fields: the vtable word and its name, a std.hh at 4.
+    // No file gives its fields: the vtable word and its name, a std.basic_string at 4.
     [StructLayout(LayoutKind.Sequential, Size = 28)]
     internal struct FiscalRegisterPaymentTypeInfo
     {

@@ -16,12 +16,12 @@ public unsafe class Module1Tests
         return (T*)Module1.@new((uint)(sizeof(T) * count));
     }
 
-    private static std.hh* Str(void* record, int offset)
+    private static std.basic_string* Str(void* record, int offset)
     {
-        return (std.hh*)((byte*)record + offset);
+        return (std.basic_string*)((byte*)record + offset);
     }
 
-    private static void Set(std.hh* s, string v)
+    private static void Set(std.basic_string* s, string v)
     {
         byte* buffer = v.Length < 16 ? (byte*)s : (byte*)Module1.@new((uint)v.Length + 1u);
         Marshal.Copy(v.Select(c => (byte)c).ToArray(), 0, (IntPtr)buffer, v.Length);
@@ -33,7 +33,7 @@ public unsafe class Module1Tests
         *(int*)((byte*)s + 20) = Math.Max(15, v.Length);
     }
 
-    private static string Get(std.hh* s)
+    private static string Get(std.basic_string* s)
     {
         return new string((sbyte*)Module1.StringData(s), 0, *(int*)((byte*)s + 16));
     }
@@ -357,7 +357,7 @@ public unsafe class Module1Tests
     [Fact]
     public void HandleHoldsTheDriverObjectUntilFreed()
     {
-        acm* handle = New<acm>();
+        gcroot* handle = New<gcroot>();
         PosnetThermalImpl driver = new PosnetThermalImpl();
 
         Module1.InitHandle(handle);
@@ -428,7 +428,7 @@ public unsafe class Module1Tests
         *(int*)((byte*)head + 4) = (int)b;
         std.acl* tree = New<std.acl>();
         *(int*)tree = (int)head;
-        std.hh* key = New<std.hh>();
+        std.basic_string* key = New<std.basic_string>();
 
         Set(key, "c");
         Assert.True(Module1.LowerBound(tree, key) == d);
