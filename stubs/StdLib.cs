@@ -67,14 +67,14 @@ internal partial class Module1
 
     internal static unsafe void AssignRange(std.ut* a, int _First, int _Last, std.forward_iterator_tag _Cat)
     {
-        AssignElements((int*)a, _First, _Last, 100u);
+        AssignElements((int*)a, _First, _Last, (uint)sizeof(Protocol.RequiredParameter));
     }
 
     internal static unsafe std.hw* AssignVector(std.hw* a, std.hw* _Right)
     {
         if (a != _Right)
         {
-            AssignElements((int*)a, *(int*)_Right, *(int*)((byte*)_Right + 4), 104u);
+            AssignElements((int*)a, *(int*)_Right, *(int*)((byte*)_Right + 4), (uint)sizeof(Protocol.CashRegisterVatData));
         }
 
         return a;
@@ -106,7 +106,7 @@ internal partial class Module1
             {
                 *(int*)_Dest = *(int*)_Src;
             }
-            if (size == 100u)
+            if (size == sizeof(Protocol.RequiredParameter))
             {
                 AssignRequiredParameter((Protocol.RequiredParameter*)_Dest, (Protocol.RequiredParameter*)_Src);
             }
@@ -122,7 +122,7 @@ internal partial class Module1
     {
         for (byte* p = (byte*)_First; p < (byte*)_Last; p += size)
         {
-            if (size == 100u)
+            if (size == sizeof(Protocol.RequiredParameter))
             {
                 ReleaseString((std.basic_string*)(p + 4));
                 ReleaseString((std.basic_string*)(p + 28));
@@ -159,7 +159,7 @@ internal partial class Module1
 
     internal static unsafe void DeallocateNode(std.ada* a, std.acs* _Ptr)
     {
-        delete(_Ptr, 44u);
+        delete(_Ptr, (uint)sizeof(std.acs));
     }
 
     // The head node of an empty double-keyed tree.

@@ -12,7 +12,7 @@ internal partial class Module1
     {
         ReleaseString((std.basic_string*)((byte*)a + 4));
         ReleaseString((std.basic_string*)((byte*)a + 28));
-        DestroyElements(*(int*)((byte*)a + 52), *(int*)((byte*)a + 56), 100u);
+        DestroyElements(*(int*)((byte*)a + 52), *(int*)((byte*)a + 56), (uint)sizeof(Protocol.RequiredParameter));
         delete((void*)*(int*)((byte*)a + 52), (uint)(*(int*)((byte*)a + 60) - *(int*)((byte*)a + 52)));
         *(int*)((byte*)a + 52) = 0;
         *(int*)((byte*)a + 56) = 0;
@@ -24,7 +24,7 @@ internal partial class Module1
         ReleaseString((std.basic_string*)((byte*)a + 4));
         if ((A_0 & 1u) != 0u)
         {
-            delete(a, 28u);
+            delete(a, (uint)sizeof(Protocol.FiscalRegisterPaymentTypeInfo));
         }
 
         return a;

@@ -15,7 +15,7 @@ internal partial class Module1
         Protocol.ChequeSale* _Prev;
         Protocol.ChequeSale* _Next;
         Protocol.ChequeSale* _Mid;
-        _Mid = _First + (((byte*)_Last - (byte*)_First) / 488 >> 1);
+        _Mid = _First + ((_Last - _First) >> 1);
         GuessMedian(_First, _Mid, _Last - 1, _Pred);
         _Pfirst = _Mid;
         _Plast = _Mid + 1;
@@ -150,7 +150,7 @@ internal partial class Module1
         Protocol.ChequeSale* _Prev;
         Protocol.ChequeSale* _Next;
         Protocol.ChequeSale* _Mid;
-        _Mid = _First + (((byte*)_Last - (byte*)_First) / 488 >> 1);
+        _Mid = _First + ((_Last - _First) >> 1);
         GuessMedian(_First, _Mid, _Last - 1, _Pred);
         _Pfirst = _Mid;
         _Plast = _Mid + 1;
@@ -402,7 +402,7 @@ internal partial class Module1
         int _Two_step;
         Protocol.ChequeSale* _Mid_last;
         int _Size;
-        _Size = (int)(((byte*)_Last - (byte*)_First) / 488);
+        _Size = (int)(_Last - _First);
         if (40 < _Size)
         {
             _Step = _Size + 1 >> 3;
@@ -460,7 +460,7 @@ internal partial class Module1
         int _Two_step;
         Protocol.ChequeSale* _Mid_last;
         int _Size;
-        _Size = (int)(((byte*)_Last - (byte*)_First) / 488);
+        _Size = (int)(_Last - _First);
         if (40 < _Size)
         {
             _Step = _Size + 1 >> 3;
@@ -517,7 +517,7 @@ internal partial class Module1
         Destroy(a);
         if ((A_0 & 1u) != 0u)
         {
-            delete(a, 48u);
+            delete(a, (uint)sizeof(Wrappers.fy.fz));
         }
 
         return a;
@@ -794,7 +794,7 @@ internal partial class Module1
     {
         uint n;
         void* result;
-        n = _Count * 44u;
+        n = _Count * (uint)sizeof(std.acs);
         if (97612893u < _Count)
         {
             n = uint.MaxValue;
@@ -820,7 +820,7 @@ internal partial class Module1
     {
         uint n;
         void* result;
-        n = _Count * 32u;
+        n = _Count * (uint)sizeof(std.acv);
         if (134217727u < _Count)
         {
             n = uint.MaxValue;
@@ -870,7 +870,7 @@ internal partial class Module1
 
     internal static unsafe void DeallocateNode(std.acy* _Al, std.acv* _Ptr)
     {
-        delete(_Ptr, 32u);
+        delete(_Ptr, (uint)sizeof(std.acv));
     }
 
     internal static unsafe std.acv* LowerBound(std.aco* a, double* _Keyval)
