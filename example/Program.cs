@@ -51,7 +51,7 @@ internal static unsafe class Program
             Console.WriteLine("  {0,-8} {1,8} -> {2}", Key(sorted + i), price, Module1.RoundTo(price, 2u));
         }
 
-        std.abo* range = (std.abo*)Module1.@new((uint)sizeof(std.abo));
+        std.pair* range = (std.pair*)Module1.@new((uint)sizeof(std.pair));
         Module1.PartitionByMedianGuess(range, sales, sales + count, default(l.__l2.zo));
         Console.Write("Partitioned around '{0}':", Key((Protocol.ChequeSale*)*(int*)range));
         for (int i = 0; i < count; i++)

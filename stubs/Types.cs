@@ -13,7 +13,7 @@ namespace std
     [StructLayout(LayoutKind.Sequential, Size = 12)] internal struct ut { }
 
     // A pair of ChequeSale pointers, and element ranges (first at 0, last at 4).
-    [StructLayout(LayoutKind.Sequential, Size = 8)] internal struct abo { }
+    [StructLayout(LayoutKind.Sequential, Size = 8)] internal struct pair { }
     [StructLayout(LayoutKind.Sequential, Size = 8)] internal struct abp { }
     [StructLayout(LayoutKind.Sequential, Size = 8)] internal struct abq { }
 

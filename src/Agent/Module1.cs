@@ -6,7 +6,7 @@ using Wrappers;
 
 internal partial class Module1
 {
-    internal static unsafe std.abo* PartitionByMedianGuess(std.abo* a, Protocol.ChequeSale* _First, Protocol.ChequeSale* _Last, o.__l40.zn _Pred)
+    internal static unsafe std.pair* PartitionByMedianGuess(std.pair* a, Protocol.ChequeSale* _First, Protocol.ChequeSale* _Last, o.__l40.zn _Pred)
     {
         Protocol.ChequeSale* _Pfirst;
         Protocol.ChequeSale* _Plast;
@@ -141,7 +141,7 @@ internal partial class Module1
         return a;
     }
 
-    internal static unsafe std.abo* PartitionByMedianGuess(std.abo* a, Protocol.ChequeSale* _First, Protocol.ChequeSale* _Last, l.__l2.zo _Pred)
+    internal static unsafe std.pair* PartitionByMedianGuess(std.pair* a, Protocol.ChequeSale* _First, Protocol.ChequeSale* _Last, l.__l2.zo _Pred)
     {
         Protocol.ChequeSale* _Pfirst;
         Protocol.ChequeSale* _Plast;

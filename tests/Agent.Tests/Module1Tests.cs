@@ -96,7 +96,7 @@ public unsafe class Module1Tests
         Random random = new Random(count);
         string[] keys = Enumerable.Range(0, count).Select(i => "key" + random.Next(count / 3)).ToArray();
         Protocol.ChequeSale* first = Sales(keys);
-        std.abo* range = New<std.abo>();
+        std.pair* range = New<std.pair>();
         if (zn)
         {
             Module1.PartitionByMedianGuess(range, first, first + count, default(o.__l40.zn));
